@@ -7,9 +7,7 @@ using Rhino.DocObjects.Tables;
 using Rhino.FileIO;
 using Rhino.Geometry;
 using Rhino.Input;
-using Rhino.Input.Custom;
 using Rhino.UI;
-using Rhino.UI.Gumball;
 
 namespace RhinoDataExportPDS
 {
@@ -20,6 +18,14 @@ namespace RhinoDataExportPDS
             // Rounds half away from zero, so 2.5 gives 3 and -2.5 gives -3. The cast truncates
             // toward zero, which is why the half is added or subtracted by sign.
             return (dValue < 0) ? (int)(dValue - 0.5) : (int)(dValue + 0.5);
+        }
+
+        /// <summary>
+        /// The managed copy of the zero-terminated UTF-16 string that the block holds.
+        /// </summary>
+        public static unsafe string RENLEVOStringToString(NativeStorageBlock* pBlock)
+        {
+            return new string((char*)pBlock);
         }
 
         #region 构/析

@@ -7,9 +7,7 @@ using Rhino.DocObjects.Tables;
 using Rhino.FileIO;
 using Rhino.Geometry;
 using Rhino.Input;
-using Rhino.Input.Custom;
 using Rhino.UI;
-using Rhino.UI.Gumball;
 
 namespace RhinoDataExportPDS
 {

@@ -70,6 +70,33 @@ namespace RhinoDataExportPDS
         }
 
         /// <summary>
+        /// Adds one model for a plain object: the object itself under the identity transform.
+        /// </summary>
+        private unsafe void MappingRhinoObject(RhinoObject pRhinoObj)
+        {
+            std.GeoIncludeVector geoIncVec = new std.GeoIncludeVector();
+            Transform trans = Transform.Identity;
+            CvtDefinitionObject(pRhinoObj, ref trans, &geoIncVec);
+
+            SObjectClassData classData = CRhinoDataManager.GetInstancePtr().GetObjectClassByLayer(pRhinoObj.Attributes.LayerIndex);
+            Module1.AddModel(Module1.jbo(), pRhinoObj.Id, classData.MajorClass, classData.MinorClass, &geoIncVec);
+        }
+
+        /// <summary>
+        /// Adds one model for a block instance: every piece of its definition, nested blocks
+        /// included, under its combined transform.
+        /// </summary>
+        private unsafe void MappingInstanceObject(RhinoObject pRhinoObj)
+        {
+            std.GeoIncludeVector geoIncVec = new std.GeoIncludeVector();
+            Transform trans = Transform.Identity;
+            CvtChildInstanceObject(pRhinoObj as InstanceObject, ref trans, &geoIncVec);
+
+            SObjectClassData classData = CRhinoDataManager.GetInstancePtr().GetObjectClassByLayer(pRhinoObj.Attributes.LayerIndex);
+            Module1.AddModel(Module1.jbo(), pRhinoObj.Id, classData.MajorClass, classData.MinorClass, &geoIncVec);
+        }
+
+        /// <summary>
         /// Walks a block definition recursively; each nesting level multiplies its own placement
         /// into the accumulated transform, so children of an instance at depth 2 get outer * middle
         /// * inner.
@@ -111,6 +138,41 @@ namespace RhinoDataExportPDS
                 cl = GetShadedColor(pRhinoObj);
 
             return cl;
+        }
+
+        /// <summary>
+        /// Appends one include: the object's id, the transform and the object's colour.
+        /// </summary>
+        private unsafe void CvtDefinitionObject(RhinoObject pRhinoObj, ref Transform trans, std.GeoIncludeVector* refGeoIncVec)
+        {
+            std.GeoInclude geoInc = new std.GeoInclude();
+            geoInc.m_idSource = pRhinoObj.Id;
+            for (int i = 0; i < 16; ++i)
+                geoInc.m_dMatrix[i] = trans[i / 4, i % 4];
+            geoInc.m_nArgb = GetRhinoObjectColor(pRhinoObj).ToArgb();
+            refGeoIncVec->push_back(geoInc);
+        }
+
+        /// <summary>
+        /// The colour that Rhino shades the object with, by its colour source. Colour from parent
+        /// takes the block instance that holds the object, or the layer at the top level.
+        /// </summary>
+        private Color GetShadedColor(RhinoObject pRhinoObj)
+        {
+            switch (pRhinoObj.Attributes.ColorSource)
+            {
+                case ObjectColorSource.ColorFromObject:
+                    return pRhinoObj.Attributes.ObjectColor;
+                case ObjectColorSource.ColorFromMaterial:
+                    return GetRenderColor(pRhinoObj);
+                case ObjectColorSource.ColorFromParent:
+                    var parentId = pRhinoObj.Id;
+                    RhinoObject pParentObj = GetParentObject(m_pCurObject, ref parentId);
+                    if (null != pParentObj)
+                        return GetShadedColor(pParentObj);
+                    break;
+            }
+            return CRhinoDataManager.GetInstancePtr().GetRhinoLayerColor(pRhinoObj.Attributes.LayerIndex);
         }
 
         /// <summary>

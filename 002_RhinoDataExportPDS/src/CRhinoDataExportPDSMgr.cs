@@ -43,6 +43,17 @@ namespace RhinoDataExportPDS
             ReleaseUnmanaged();
         }
 
+        /// <summary>
+        /// Deletes the progress bar that the constructor installed, and releases the shared data
+        /// manager so that the next export starts with a fresh layer-class cache.
+        /// </summary>
+        private unsafe void ReleaseUnmanaged()
+        {
+            Module1.delete((void*)Module1.g_pProgressBar);
+            Module1.g_pProgressBar = null;
+            CRhinoDataManager.ReleaseInstance();
+        }
+
       public bool InitData(RhinoDoc pRhinoDoc)
         {
            
@@ -60,6 +71,21 @@ namespace RhinoDataExportPDS
             {
               this.Dispose();
             }
+        }
+
+        /// <summary>
+        /// Exports the objects, saves the PDS project and copies the .3dm file into the project's
+        /// data path. Returns whether the copy succeeded; strBackupFile gets the copy's name.
+        /// </summary>
+        public unsafe bool ExportToPds(ref string strBackupFile)
+        {
+            ExportRhinoObjects();
+            SavePdsData();
+
+            NativeStorageBlock* strDataPath = Module1.GetDataPath(Module1.jbo());
+            bool bCopied = Copy3dmFile(strDataPath, ref strBackupFile);
+            Module1.delete((void*)strDataPath);
+            return bCopied;
         }
 
         private void ExportRhinoObjects()

@@ -1,7 +1,12 @@
 // Stand-in for the Rhino program, which can't be had here. It registers itself as Rhino's
-// installer would and says when it is started; it is no CAD system.
+// installer would, says when it is started, and runs the export plug-in's command on a .3dm
+// document; it is no CAD system.
 using System;
 using Microsoft.Win32;
+using Rhino;
+using Rhino.Commands;
+using Rhino.Display;
+using RhinoDataExportPDS;
 
 namespace RhinoStandIn
 {
@@ -25,7 +30,14 @@ namespace RhinoStandIn
                 }
                 return 0;
             }
-            return 1;
+
+            // Rhino.exe <file.3dm> [display mode]
+            RhinoDoc pDoc = RhinoDoc.Open(args[0]);
+            pDoc.Views.ActiveView.ActiveViewport.DisplayMode = new DisplayModeDescription(args.Length > 1 ? args[1] : "Shaded");
+            Command pCommand = new RhinoDataExportPDSCommand();
+            Result result = pCommand.Run(pDoc);
+            Console.WriteLine(pCommand.EnglishName + ": " + result);
+            return Result.Success == result ? 0 : 1;
         }
     }
 }
