@@ -53,11 +53,12 @@ namespace Tests
         {
             string strProject = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             System.Environment.SetEnvironmentVariable("PDS_PROJECT", strProject);
-            RhinoDoc pDoc = new RhinoDoc(CreateModel());
+            File3dm pModel = CreateModel();
+            RhinoDoc pDoc = new RhinoDoc(pModel);
             if (null != strModelPath)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(strModelPath));
-                CreateModel().Write(strModelPath, 0);
+                pModel.Write(strModelPath, 0);
                 pDoc = RhinoDoc.Open(strModelPath);
             }
             pDoc.Views.ActiveView.ActiveViewport.DisplayMode = new DisplayModeDescription(strDisplayMode);
@@ -86,6 +87,7 @@ namespace Tests
             RhinoObject[] objects = RhinoDoc.Open(strModel).Objects.FindByObjectType(ObjectType.AnyObject);
             string[][] models = Read(strProject, "models.txt");
             Assert.Equal(objects.Select(pObject => pObject.Id.ToString()), models.Select(model => model[0]));
+            Assert.Equal(new string[] { models[0][0], models[1][0], models[2][0], models[2][0] }, Read(strProject, "includes.txt").Select(inc => inc[0]));
             Assert.Equal(new string[] { "models\t3", "includes\t4" }, File.ReadAllLines(Path.Combine(strProject, "project.txt")));
             Assert.Equal(File.ReadAllBytes(strModel), File.ReadAllBytes(Path.Combine(strProject, "model.3dm")));
         }
