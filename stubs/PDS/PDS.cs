@@ -148,7 +148,7 @@ public static unsafe class Module1
         pProject.m_pClasses.TryGetValue(strClass, out nCount);
         pProject.m_pClasses[strClass] = nCount + 1;
 
-        Marshal.FreeHGlobal((IntPtr)pGeoIncVec->m_pFirst);
+        delete(pGeoIncVec->m_pFirst);
         *pGeoIncVec = new std.GeoIncludeVector();
     }
 
