@@ -102,6 +102,20 @@ namespace Tests
             Assert.Equal(new string[] { "Root\tA\t1", "Root\tRoot\t2" }, File.ReadAllLines(Path.Combine(strProject, "classes.txt")));
             // Row by row: the translation stands in the 4th, 8th and 12th numbers.
             Assert.Equal(new string[] { "0 0 0", "0 0 0", "100 0 0", "100 10 0" }, Read(strProject, "includes.txt").Select(inc => inc[6] + " " + inc[10] + " " + inc[14]));
+
+            // One manager exporting a second document takes the classes from that document.
+            File3dm pOther = new File3dm();
+            pOther.AllLayers.AddLayer("Other", Color.Red);
+            pOther.Objects.AddPoint(new Point3d(0, 0, 0), new ObjectAttributes { LayerIndex = 0 });
+            string strBackupFile = "";
+            CRhinoDataExportPDSMgr pExportMgr = new CRhinoDataExportPDSMgr();
+            foreach (RhinoDoc pDoc in new RhinoDoc[] { new RhinoDoc(CreateModel()), new RhinoDoc(pOther) })
+            {
+                pExportMgr.InitData(pDoc);
+                pExportMgr.ExportToPds(ref strBackupFile);
+            }
+            pExportMgr.FreeMyself();
+            Assert.Equal("Other\tOther", Read(strProject, "models.txt").Select(model => model[1] + "\t" + model[2]).Last());
         }
 
         [Fact]

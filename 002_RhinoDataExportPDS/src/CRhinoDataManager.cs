@@ -74,6 +74,7 @@ namespace RhinoDataExportPDS
             // The document is stored even when it is null. The caches are then left unbuilt, and
             // the lookups below need a successful call first.
             m_RhinoDoc = pRhinoDoc;
+            m_dicLayerIdToClass = null;
             if (null == pRhinoDoc) return false;
 
             InitRhinoLayer();
@@ -148,8 +149,7 @@ namespace RhinoDataExportPDS
         /// </summary>
         public SObjectClassData GetObjectClassByLayer(int nLayerIndex)
         {
-            // The class cache is not cleared by InitRhinoData, so entries from an earlier document
-            // persist.
+            // InitRhinoData drops the class cache, so it holds the current document's layers only.
             if (null == m_dicLayerIdToClass)
                 m_dicLayerIdToClass = new Dictionary<int, SObjectClassData>();
 
