@@ -131,8 +131,8 @@ namespace RhinoDataExportPDS
             
         if (m_bExportMaterial)
               {
-                int markterialIndex = GetObjectMaterial(pRhinoObj);
-                cl = CRhinoDataManager.GetInstancePtr().GetRhinoMarterialColor(markterialIndex);
+                int nMaterialIndex = GetObjectMaterial(pRhinoObj);
+                cl = CRhinoDataManager.GetInstancePtr().GetRhinoMaterialColor(nMaterialIndex);
                }
             else
                 cl = GetShadedColor(pRhinoObj);
@@ -186,9 +186,9 @@ namespace RhinoDataExportPDS
             ObjectMaterialSource source = pRhinoObj.Attributes.MaterialSource;
             if (ObjectMaterialSource.MaterialFromParent != source)
             {
-                Material pMterial = pRhinoObj.GetMaterial(false);
-                if (null != pMterial)
-                    cl = pMterial.DiffuseColor;
+                Material pMaterial = pRhinoObj.GetMaterial(false);
+                if (null != pMaterial)
+                    cl = pMaterial.DiffuseColor;
             }
             else
             {
@@ -204,7 +204,7 @@ namespace RhinoDataExportPDS
                         // A layer without a render material (-1) does not stop the search, so the
                         // parent is tried next.
                         if (-1 != nMaterialIndex)
-                            return CRhinoDataManager.GetInstancePtr().GetRhinoMarterialColor(nMaterialIndex);
+                            return CRhinoDataManager.GetInstancePtr().GetRhinoMaterialColor(nMaterialIndex);
                     }
                 }
                 var parentId = pRhinoObj.Id;
@@ -222,7 +222,7 @@ namespace RhinoDataExportPDS
                                 continue;
                             int nMaterialIndex = pLayerNode.RenderMaterialIndex;
                             if (-1 != nMaterialIndex)
-                                return CRhinoDataManager.GetInstancePtr().GetRhinoMarterialColor(nMaterialIndex);
+                                return CRhinoDataManager.GetInstancePtr().GetRhinoMaterialColor(nMaterialIndex);
                         }
                     }
                     cl = GetRenderColor(pParentObj);
@@ -242,9 +242,9 @@ namespace RhinoDataExportPDS
 
             if (ObjectMaterialSource.MaterialFromParent != source)
             {
-                Material pMterial = pRhinoObj.GetMaterial(false);
-                if (null != pMterial)
-                { nIndex = pMterial.MaterialIndex; }
+                Material pMaterial = pRhinoObj.GetMaterial(false);
+                if (null != pMaterial)
+                { nIndex = pMaterial.MaterialIndex; }
             }
             else
             {

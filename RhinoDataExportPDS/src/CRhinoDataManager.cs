@@ -37,8 +37,8 @@ namespace RhinoDataExportPDS
         private Rhino.RhinoDoc m_RhinoDoc;
         private Dictionary<int, Layer> m_mapIndexToLayer;
         private Dictionary<int, Material> m_mapIndexToMaterial;
-        private Dictionary<int, KeyValuePair<string, string>> m_mapLayerIdToCategory;
-        private Dictionary<int, SObjectClassData> m_dicLayerIdToClass;
+        private Dictionary<int, KeyValuePair<string, string>> m_mapLayerIndexToCategory;
+        private Dictionary<int, SObjectClassData> m_dicLayerIndexToClass;
 
         //全局变量
         static CRhinoDataManager m_pRhinoDataMgr = null;
@@ -74,7 +74,7 @@ namespace RhinoDataExportPDS
             // The document is stored even when it is null. The caches are then left unbuilt, and
             // the lookups below need a successful call first.
             m_RhinoDoc = pRhinoDoc;
-            m_dicLayerIdToClass = null;
+            m_dicLayerIndexToClass = null;
             if (null == pRhinoDoc) return false;
 
             InitRhinoLayer();
@@ -101,7 +101,7 @@ namespace RhinoDataExportPDS
             return cColor;
         }
 
-        public System.Drawing.Color GetRhinoMarterialColor(int nMaterialIndex)
+        public System.Drawing.Color GetRhinoMaterialColor(int nMaterialIndex)
         {
             if (m_mapIndexToMaterial.ContainsKey(nMaterialIndex) == true)
             {
@@ -109,11 +109,11 @@ namespace RhinoDataExportPDS
                 // Transparency runs from 0 (opaque) to 1 (clear), so 0.25 gives alpha
                 // (int)(0.75*255) = 191. The cast truncates the value.
                 int iOpacity = (int)((1 - curMaterial.Transparency) * 255);
-                System.Drawing.Color cDiffuesColor = curMaterial.DiffuseColor;
+                System.Drawing.Color cDiffuseColor = curMaterial.DiffuseColor;
 
 
                 System.Drawing.Color cMaterialColor = System.Drawing.Color.FromArgb(
-                       iOpacity, cDiffuesColor.R, cDiffuesColor.G, cDiffuesColor.B);
+                       iOpacity, cDiffuseColor.R, cDiffuseColor.G, cDiffuseColor.B);
 
                 return cMaterialColor;
             }
@@ -132,7 +132,7 @@ namespace RhinoDataExportPDS
             return strMaterialName;
         }
 
-        public Material GetRhinoMarterial(int nMaterialIndex)
+        public Material GetRhinoMaterial(int nMaterialIndex)
         {
             Material cRhinoMaterial = null;
             if (m_mapIndexToMaterial.ContainsKey(nMaterialIndex) == true)
@@ -150,12 +150,12 @@ namespace RhinoDataExportPDS
         public SObjectClassData GetObjectClassByLayer(int nLayerIndex)
         {
             // InitRhinoData drops the class cache, so it holds the current document's layers only.
-            if (null == m_dicLayerIdToClass)
-                m_dicLayerIdToClass = new Dictionary<int, SObjectClassData>();
+            if (null == m_dicLayerIndexToClass)
+                m_dicLayerIndexToClass = new Dictionary<int, SObjectClassData>();
 
-            if (m_dicLayerIdToClass.ContainsKey(nLayerIndex) == true)
+            if (m_dicLayerIndexToClass.ContainsKey(nLayerIndex) == true)
             {
-                var cInfoClass = m_dicLayerIdToClass[nLayerIndex];
+                var cInfoClass = m_dicLayerIndexToClass[nLayerIndex];
                 cInfoClass.m_nCount++;
                 return cInfoClass;
             }
@@ -168,13 +168,13 @@ namespace RhinoDataExportPDS
             if (System.Guid.Empty == guidParentId)
             {
                 var cNewClassData = new SObjectClassData(curLayer.Name, curLayer.Name);
-                m_dicLayerIdToClass.Add(nLayerIndex, cNewClassData);
+                m_dicLayerIndexToClass.Add(nLayerIndex, cNewClassData);
                
                 return cNewClassData;
             }
 
-            int nObjectIndex = cLayerTable.Find(guidParentId, true);
-            var curGrandLayer = cLayerTable[nObjectIndex];
+            int nParentLayerIndex = cLayerTable.Find(guidParentId, true);
+            var curGrandLayer = cLayerTable[nParentLayerIndex];
             var guidGrandParentId = curGrandLayer.ParentLayerId;
             // The loop climbs until curGrandLayer is the root ancestor and curLayer is the root's
             // direct child. For Root > A > B > C, layer C maps to (Root, A).
@@ -183,8 +183,8 @@ namespace RhinoDataExportPDS
                 do
                 { 
                     curLayer = curGrandLayer;
-                    nObjectIndex = cLayerTable.Find(guidGrandParentId, true);
-                    curGrandLayer = cLayerTable[nObjectIndex];
+                    nParentLayerIndex = cLayerTable.Find(guidGrandParentId, true);
+                    curGrandLayer = cLayerTable[nParentLayerIndex];
                     guidGrandParentId = curGrandLayer.ParentLayerId;
                 }
                 while (System.Guid.Empty != guidGrandParentId);
@@ -194,7 +194,7 @@ namespace RhinoDataExportPDS
             // For a layer directly under the root, the loop is skipped and the layer itself is the
             // minor class.
             var cNewClassData1 = new SObjectClassData(curGrandLayer.Name, curLayer.Name);
-            m_dicLayerIdToClass.Add(nLayerIndex, cNewClassData1);
+            m_dicLayerIndexToClass.Add(nLayerIndex, cNewClassData1);
 
             return cNewClassData1;  
         }
@@ -217,8 +217,8 @@ namespace RhinoDataExportPDS
             m_RhinoDoc = null;
             m_mapIndexToLayer = null;
             m_mapIndexToMaterial = null;
-            m_mapLayerIdToCategory = null;
-            m_dicLayerIdToClass = null;
+            m_mapLayerIndexToCategory = null;
+            m_dicLayerIndexToClass = null;
         }
         #endregion
 
