@@ -45,7 +45,7 @@ namespace RhinoDataExportPDS
             string strmode = pRhinoDoc.Views.ActiveView.ActiveViewport.DisplayMode.EnglishName;
 
 
-            m_bExportMaterial = strmode == "Rendered" ? true : false;
+            m_bExportMaterial = strmode == "Rendered";
 
             RhinoObject[] objects = pRhinoDoc.Objects.FindByObjectType(ObjectType.AnyObject);
 
@@ -304,10 +304,9 @@ namespace RhinoDataExportPDS
                     for (int k = 0; k < childrens.Length; ++k)
                     {
                         RhinoObject pCurObj = childrens[k];
-                        var guidtemp=pCurObj.Id;
                         // A direct child of a nested instance returns that nested instance as its
                         // parent.
-                        if ((guid == guidtemp))
+                        if (guid == pCurObj.Id)
                         {
                             return pRhinoObj;
                         }
@@ -321,8 +320,7 @@ namespace RhinoDataExportPDS
                 }
                 else
                 {
-                    var pParenguid = pRhinoObj.Id;
-                    if (guid == pParenguid)
+                    if (guid == pRhinoObj.Id)
                     {
                         // A plain object lying directly in the root definition has the root itself
                         // as parent.
@@ -337,7 +335,7 @@ namespace RhinoDataExportPDS
         /// <summary>
         /// The disposing flag only chooses which release runs; the two are never both called.
         /// </summary>
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bDisposing)
+        protected virtual void Dispose(bool bDisposing)
         {
             if (bDisposing)
             {

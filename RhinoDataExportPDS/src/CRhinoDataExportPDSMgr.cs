@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using Rhino;
 
 namespace RhinoDataExportPDS
@@ -17,7 +16,7 @@ namespace RhinoDataExportPDS
         {
             Module1.GetIGIDirector();
 
-            KnSbInterface* p = ((KnSbInterface*)Module1.@new(16uL));
+            KnSbInterface* p = (KnSbInterface*)Module1.@new(16uL);
             KnSbInterface* result;
             try
             {
@@ -67,10 +66,7 @@ namespace RhinoDataExportPDS
 
         public void FreeMyself()
         {
-            if (null != this)
-            {
-              this.Dispose();
-            }
+            this.Dispose();
         }
 
         /// <summary>
@@ -135,7 +131,7 @@ namespace RhinoDataExportPDS
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool bDisposing)
+        protected virtual void Dispose(bool bDisposing)
         {
             if (bDisposing)
             {

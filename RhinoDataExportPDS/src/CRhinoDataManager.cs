@@ -64,7 +64,7 @@ namespace RhinoDataExportPDS
         {
             if (null != m_pRhinoDataMgr)
             {
-                ((IDisposable)m_pRhinoDataMgr).Dispose();
+                m_pRhinoDataMgr.Dispose();
                 m_pRhinoDataMgr = null;
             }
         }
